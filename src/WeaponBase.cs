@@ -353,7 +353,7 @@ public class WeaponBase : Photon.MonoBehaviour
             {
                 // Losing the scope while aiming moves the aim back to the weapon sights.
                 scope.SetActive(false);
-                if (photonView.isMine && myController.myManController.Aiming)
+                if (photonView.isMine && myController.myManController.aim)
                 {
                     myController.AimOnWeapon();
                 }
@@ -743,7 +743,7 @@ public class WeaponBase : Photon.MonoBehaviour
 
     public void RemoveFromInventory()
     {
-        gameObject.AddComponent<Rigidbody>();
+        rb = gameObject.AddComponent<Rigidbody>();
         bc.enabled = true;
     }
 

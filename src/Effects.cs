@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class Effects : MonoBehaviour
+{
+    public GameObject BloodEffect;
+    public GameObject Beton;
+}
