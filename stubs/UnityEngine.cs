@@ -26,7 +26,6 @@ public struct Vector3
     }
 
     public static Vector3 zero => new Vector3(0, 0, 0);
-    public static Vector3 up => new Vector3(0, 1, 0);
     public static Vector3 forward => new Vector3(0, 0, 1);
 
     public float magnitude => (float)Math.Sqrt(Dot(this, this));
