@@ -496,12 +496,12 @@ public class WeaponBase : Photon.MonoBehaviour
             if (isHit)
             {
                 // The second line runs from the barrel to one unit past the camera hit, so damage
-                // lands on whatever the muzzle actually reaches. If it hits nothing, the method
-                // returns and the remaining rays of the shot are not cast.
+                // lands on whatever the muzzle actually reaches. If it hits nothing, this ray is
+                // dropped and the remaining rays of the shot are still cast.
                 Physics.Linecast(barrel.position, hit.point + pB.cam.forward, out hit1);
                 //Check that the line from the barrel hits something as well
                 if (hit1.transform == null)
-                    return;
+                    continue;
                 // Only the owner applies damage. PhotonNetwork.Instantiate in HandleHit spawns the
                 // effects for every client.
                 if (photonView.isMine)
