@@ -512,8 +512,8 @@ public class WeaponBase : Photon.MonoBehaviour
             }
         }
     }
-    float dmger;
-    float multipler;
+    float hitDamage;
+    float multiplier;
     /// <summary>
     /// Part multiplier comes from the hit object's name: Head 4, Leg/Arm/Hand 0.5, anything else 1.
     /// For example, Damage 25 to the head is sent as 25 with multiplier 4. The shooter is
@@ -523,23 +523,23 @@ public class WeaponBase : Photon.MonoBehaviour
     {
         if (h.transform.root.tag == "Enemy")//Hits players
         {
-            dmger = Damage;
+            hitDamage = Damage;
             if (h.transform.gameObject.name.Contains("Head"))
             {
-                multipler = 4;
+                multiplier = 4;
             }
             else if (h.transform.gameObject.name.Contains("Leg") || h.transform.gameObject.name.Contains("Arm") || h.transform.gameObject.name.Contains("Hand"))
             {
-                multipler = 0.5F;
+                multiplier = 0.5F;
             }
             else
             {
-                multipler = 1;
+                multiplier = 1;
             }
             if (h.transform.root.gameObject.GetComponent<PlayerBehaviour>())
-                h.transform.root.gameObject.GetComponent<PlayerBehaviour>().HitbyPlayer(transform.root.gameObject.GetComponent<PhotonView>().viewID, dmger, multipler);
+                h.transform.root.gameObject.GetComponent<PlayerBehaviour>().HitbyPlayer(transform.root.gameObject.GetComponent<PhotonView>().viewID, hitDamage, multiplier);
             if (h.transform.root.gameObject.GetComponent<CarGround>())
-                h.transform.root.gameObject.GetComponent<CarGround>().HitbyPlayer(transform.root.gameObject.GetComponent<PhotonView>().viewID, dmger, multipler);
+                h.transform.root.gameObject.GetComponent<CarGround>().HitbyPlayer(transform.root.gameObject.GetComponent<PhotonView>().viewID, hitDamage, multiplier);
 
             //Spawn blood when a player is hit
             if ((h.transform.root).tag == "Enemy" || (h.transform.root).tag == "DeadPlayer")
@@ -549,26 +549,26 @@ public class WeaponBase : Photon.MonoBehaviour
         }
         else if (h.transform.root.tag == "Car")//Damage cars
         {
-            dmger = Damage;
+            hitDamage = Damage;
             // A driver head hit is passed to the car regardless of driver; a body hit needs
             // myDriver set. Blood appears only when Slot1 is occupied.
             if (h.transform.gameObject.name.Contains("Head"))//Head of the driver was hit
             {
-                multipler = 4;
+                multiplier = 4;
                 if (h.transform.root.gameObject.GetComponent<CarGround>())
                 {
-                    h.transform.root.gameObject.GetComponent<CarGround>().HitbyPlayer(transform.root.gameObject.GetComponent<PhotonView>().viewID, dmger, multipler);
+                    h.transform.root.gameObject.GetComponent<CarGround>().HitbyPlayer(transform.root.gameObject.GetComponent<PhotonView>().viewID, hitDamage, multiplier);
                     if (h.transform.root.GetComponent<CarGround>().Slot1)//Someone sits in the driver's seat
                         PhotonNetwork.Instantiate(myEffects.BloodEffect.name, h.point, Quaternion.identity, 0);//Spawn the blood at the hit point
                 }
             }
             else if (h.transform.gameObject.name.Contains("BodyDriver"))//Body of the driver was hit
             {
-                multipler = 1;
+                multiplier = 1;
                 if (h.transform.root.gameObject.GetComponent<CarGround>())
                 {
                     if (h.transform.root.gameObject.GetComponent<CarGround>().myDriver != null)
-                        h.transform.root.gameObject.GetComponent<CarGround>().HitbyPlayer(transform.root.gameObject.GetComponent<PhotonView>().viewID, dmger, multipler);
+                        h.transform.root.gameObject.GetComponent<CarGround>().HitbyPlayer(transform.root.gameObject.GetComponent<PhotonView>().viewID, hitDamage, multiplier);
                     if (h.transform.root.GetComponent<CarGround>().Slot1)//Someone sits in the driver's seat
                         PhotonNetwork.Instantiate(myEffects.BloodEffect.name, h.point, Quaternion.identity, 0);//Spawn the blood at the hit point
                 }
@@ -576,8 +576,8 @@ public class WeaponBase : Photon.MonoBehaviour
             else//The car itself was hit
             {
                 // Hits on the car itself go to CarHitted with raw Damage and no part multiplier.
-                multipler = 1;
-                h.transform.root.gameObject.GetComponent<CarGround>().CarHitted(transform.root.gameObject.GetComponent<PhotonView>().viewID, dmger);
+                multiplier = 1;
+                h.transform.root.gameObject.GetComponent<CarGround>().CarHitted(transform.root.gameObject.GetComponent<PhotonView>().viewID, hitDamage);
                 GameObject damageEffect = PhotonNetwork.Instantiate(myEffects.Beton.name, h.point, Quaternion.identity, 0);
                 damageEffect.transform.LookAt(transform.position);
             }
