@@ -484,7 +484,7 @@ public class WeaponBase : Photon.MonoBehaviour
         //Each shot casts raysPerShot rays, spread further apart the later they come
         for (int i = 0; i < raysPerShot; i++)
         {
-            RaycastHit hit, hit1;
+            RaycastHit hit, barrelHit;
             // Ray i scales its random offset by i, so rays 0 and 1 share the base radius while ray
             // 3 gets three times it. For example, with currentRecoil 0.04, ray 3 may stray up to
             // 0.12 from forward.
@@ -498,17 +498,17 @@ public class WeaponBase : Photon.MonoBehaviour
                 // The second line runs from the barrel to one unit past the camera hit, so damage
                 // lands on whatever the muzzle actually reaches. If it hits nothing, this ray is
                 // dropped and the remaining rays of the shot are still cast.
-                Physics.Linecast(barrel.position, hit.point + pB.cam.forward, out hit1);
+                Physics.Linecast(barrel.position, hit.point + pB.cam.forward, out barrelHit);
                 //Check that the line from the barrel hits something as well
-                if (hit1.transform == null)
+                if (barrelHit.transform == null)
                     continue;
                 // Only the owner applies damage. PhotonNetwork.Instantiate in HandleHit spawns the
                 // effects for every client.
                 if (photonView.isMine)
                 {
-                    HandleHit(hit1);
+                    HandleHit(barrelHit);
                 }
-                ShotVisuals(hit1);
+                ShotVisuals(barrelHit);
             }
         }
     }
