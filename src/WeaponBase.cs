@@ -242,7 +242,7 @@ public class WeaponBase : Photon.MonoBehaviour
         // The scope's aim point is its first grandchild.
         if (scope)
             if (Scopable)
-                ScopeAimPos = scope.transform.GetChild(0).transform.GetChild(0).transform;
+                ScopeAimPos = scope.transform.GetChild(0).GetChild(0);
 
         
         // The component turns itself off after setup, so Update and FixedUpdate only run once
@@ -492,8 +492,7 @@ public class WeaponBase : Photon.MonoBehaviour
             if (i > 0) recoilPos *= i;
             //Aim along the auto-aim target when it is active, otherwise along the camera
             Ray aimRay = new Ray(pB.cam.position, pB.cameraBehaviour.AimOnce && pB.cameraBehaviour.autoAim ? pB.cameraBehaviour.AimLooker.forward + recoilPos : pB.cam.forward + recoilPos);
-            bool isHit = Physics.Raycast( aimRay, out hit);
-            if (isHit)
+            if (Physics.Raycast(aimRay, out hit))
             {
                 // The second line runs from the barrel to one unit past the camera hit, so damage
                 // lands on whatever the muzzle actually reaches. If it hits nothing, this ray is
