@@ -541,7 +541,7 @@ public class WeaponBase : Photon.MonoBehaviour
                 h.transform.root.gameObject.GetComponent<CarGround>().HitbyPlayer(transform.root.gameObject.GetComponent<PhotonView>().viewID, hitDamage, multiplier);
 
             //Spawn blood when a player is hit
-            if ((h.transform.root).tag == "Enemy" || (h.transform.root).tag == "DeadPlayer")
+            if (h.transform.root.tag == "Enemy" || h.transform.root.tag == "DeadPlayer")
             {
                 PhotonNetwork.Instantiate(myEffects.BloodEffect.name, h.point, Quaternion.identity, 0);//Spawn the blood at the hit point
             }
@@ -652,8 +652,8 @@ public class WeaponBase : Photon.MonoBehaviour
     {
         int toRefill = maxInClipBullets - currentAmmo;
 
-        audioS.minDistance = (0.5f);
-        audioS.maxDistance = (2);
+        audioS.minDistance = 0.5f;
+        audioS.maxDistance = 2;
         shootProgress = false;
         reloadProgress = true;
 
@@ -717,8 +717,8 @@ public class WeaponBase : Photon.MonoBehaviour
 
     public void AimAudio()
     {
-        audioS.minDistance = (1);
-        audioS.maxDistance = (5);
+        audioS.minDistance = 1;
+        audioS.maxDistance = 5;
         audioS.PlayOneShot(aimAudio);
     }
 
