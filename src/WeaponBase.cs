@@ -612,8 +612,7 @@ public class WeaponBase : Photon.MonoBehaviour
     {
         RaycastHit hit;
         Physics.Raycast(pB.cam.position, pB.cam.forward, out hit);
-        GameObject proj;
-        proj = Instantiate(projectile, barrel.position, barrel.rotation);
+        GameObject proj = Instantiate(projectile, barrel.position, barrel.rotation);
 
         if (hit.transform == null)
             return;
